@@ -1,0 +1,25 @@
+// Stand-in for Unity's Color32 (plain maths, not the engine).
+namespace UnityEngine
+{
+    public struct Color32
+    {
+        public byte r;
+        public byte g;
+        public byte b;
+        public byte a;
+
+        public Color32(byte r, byte g, byte b, byte a)
+        {
+            this.r = r;
+            this.g = g;
+            this.b = b;
+            this.a = a;
+        }
+
+        internal Color ToColor() => Color.FromColor32(this);
+
+        internal static Color ToColor(Color32 c) => Color.FromColor32(c);
+
+        public override string ToString() => $"RGBA({r}, {g}, {b}, {a})";
+    }
+}

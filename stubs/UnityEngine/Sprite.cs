@@ -1,0 +1,32 @@
+// Stand-in for the Unity engine's Sprite and SpriteMeshType (a texture region with a 9-slice border; no mesh).
+namespace UnityEngine
+{
+    public enum SpriteMeshType
+    {
+        FullRect,
+    }
+
+    public sealed class Sprite : Object
+    {
+        internal Rect rect;
+        internal Vector2 pivot;
+        internal float pixelsPerUnit;
+        internal Vector4 border;
+
+        Sprite() { }
+
+        public Texture2D texture { get; private set; }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
+            Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.FullRect, new Vector4(0f, 0f, 0f, 0f));
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude,
+            SpriteMeshType meshType, Vector4 border)
+        {
+            return new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, border = border };
+        }
+
+        // The name shown in dumps: the sprite's own, else its texture's.
+        internal string Label => !string.IsNullOrEmpty(name) ? name : texture != null ? "(" + texture.name + ")" : "(unnamed)";
+    }
+}
