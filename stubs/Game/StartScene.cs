@@ -61,13 +61,8 @@ internal static partial class StartScene
     // A full-screen panel.
     internal static GameObject Panel(string name, Transform parent)
     {
-        GameObject go = new GameObject(name, typeof(RectTransform));
-        RectTransform rt = (RectTransform)go.transform;
-        rt.SetParent(parent, false);
-        rt.anchorMin = Vector2.zero;
-        rt.anchorMax = Vector2.one;
-        rt.offsetMin = Vector2.zero;
-        rt.offsetMax = Vector2.zero;
+        GameObject go = Box(name, parent, Vector2.zero, Vector2.zero, Vector2.zero);
+        ((RectTransform)go.transform).anchorMax = Vector2.one;
         return go;
     }
 
