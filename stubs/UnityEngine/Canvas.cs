@@ -62,14 +62,14 @@ namespace UnityEngine
             return a;
         }
 
-        // Whether the groups above go let raycasts / interaction through.
-        internal static bool Allows(GameObject go, bool raycasts)
+        // Whether the groups above go let interaction through.
+        internal static bool AllowsInteraction(GameObject go)
         {
             for (Transform t = go.transform; t != null; t = t.parent)
                 foreach (CanvasGroup g in t.GetComponents<CanvasGroup>())
                 {
                     if (!g.enabled) continue;
-                    if (!(raycasts ? g.blocksRaycasts : g.interactable)) return false;
+                    if (!g.interactable) return false;
                     if (g.ignoreParentGroups) return true;
                 }
             return true;

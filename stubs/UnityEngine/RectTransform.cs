@@ -55,16 +55,11 @@ namespace UnityEngine
         {
             get
             {
-                Vector2 size;
-                if (IsScreenRoot) size = new Vector2(Screen.width, Screen.height);
-                else
-                {
-                    Rect pr = ParentRect;
-                    size = new Vector2((_anchorMax.x - _anchorMin.x) * pr.width + _sizeDelta.x,
+                if (IsScreenRoot) return new Rect(-Screen.width * 0.5f, -Screen.height * 0.5f, Screen.width, Screen.height);
+                Rect pr = ParentRect;
+                var size = new Vector2((_anchorMax.x - _anchorMin.x) * pr.width + _sizeDelta.x,
                                        (_anchorMax.y - _anchorMin.y) * pr.height + _sizeDelta.y);
-                }
-                Vector2 pv = IsScreenRoot ? new Vector2(0.5f, 0.5f) : _pivot;
-                return new Rect(-pv.x * size.x, -pv.y * size.y, size.x, size.y);
+                return new Rect(-_pivot.x * size.x, -_pivot.y * size.y, size.x, size.y);
             }
         }
 

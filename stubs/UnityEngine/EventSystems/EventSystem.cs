@@ -25,8 +25,6 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        internal GameObject currentSelectedGameObject => _selected;
-
         void OnEnable()
         {
             Systems.Remove(this);

@@ -11,10 +11,6 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction call) => _calls.Add(call);
 
-        internal void RemoveAllListeners() => _calls.Clear();
-
-        internal int Count => _calls.Count;
-
         internal void Invoke()
         {
             foreach (UnityAction call in _calls.ToArray()) call();

@@ -70,7 +70,7 @@ namespace UnityEngine.UI
         public Transition transition { get; set; }
 
         // Interactable itself and by every canvas group above it.
-        internal bool IsInteractable() => _interactable && CanvasGroup.Allows(gameObject, false);
+        internal bool IsInteractable() => _interactable && CanvasGroup.AllowsInteraction(gameObject);
 
         internal string State =>
             !IsInteractable() ? "disabled" : _down && _inside ? "pressed" : _selected ? "selected" : _inside ? "highlighted" : "normal";
