@@ -1,4 +1,4 @@
-// Stand-in for the game's Heightmap: biomes and their ground colours.
+// Stand-in for the game's Heightmap: biomes, their ground colours, and a ground that colours itself on load.
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
@@ -6,21 +6,42 @@ public class Heightmap : MonoBehaviour
 {
     public enum Biome
     {
-        None = 0,
-        Meadows = 1,
-        Swamp = 2,
-        Mountain = 4,
-        BlackForest = 8,
-        Plains = 16,
-        AshLands = 32,
-        DeepNorth = 64,
-        Ocean = 256,
-        Mistlands = 512,
+        Meadows,
+        Swamp,
+        Mountain,
+        BlackForest,
+        Plains,
+        AshLands,
+        DeepNorth,
+        Ocean,
+        Mistlands,
+    }
+
+    internal Biome m_biome = Biome.Meadows;
+    internal Color32 m_color;
+
+    // The ground takes its biome's colour when the scene wakes it.
+    void Awake()
+    {
+        m_color = GetBiomeColor(m_biome);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static Color32 GetBiomeColor(Heightmap.Biome biome)
     {
-        return biome == Biome.Mountain ? new Color32(255, 255, 255, 255) : new Color32(0, 0, 0, 0);
+        switch (biome)
+        {
+            case Biome.Meadows: return new Color32(92, 140, 52, 255);
+            case Biome.Swamp: return new Color32(84, 78, 44, 255);
+            case Biome.Mountain: return new Color32(224, 230, 238, 255);
+            case Biome.BlackForest: return new Color32(46, 70, 36, 255);
+            case Biome.Plains: return new Color32(170, 160, 78, 255);
+            case Biome.AshLands: return new Color32(90, 40, 30, 255);
+            case Biome.DeepNorth: return new Color32(200, 215, 235, 255);
+            case Biome.Ocean: return new Color32(40, 70, 110, 255);
+            default: return new Color32(70, 90, 80, 255);
+        }
     }
+
+    internal override string Describe() => m_biome + " ground " + m_color;
 }

@@ -20,8 +20,8 @@ namespace UnityEngine
 
         internal static void Reset()
         {
+            // frameCount keeps counting, as the engine's never goes back within one process (code caches per frame).
             unscaledTime = unscaledDeltaTime = 0f;
-            frameCount = 0;
         }
     }
 
