@@ -60,6 +60,7 @@ public partial class FejdStartup
     public void OnCharacterStart()
     {
         if (m_profiles == null || m_profiles.Count == 0) return;
+        System.Console.WriteLine("[Game] OnCharacterStart: " + m_profiles[m_profileIndex].GetName());
         m_characterSelectScreen.SetActive(false);
         ShowStartGame();
     }
@@ -91,8 +92,8 @@ public partial class FejdStartup
     void UpdateCamera()
     {
         Camera cam = Camera.main;
-        Transform marker = m_characterSelectScreen.activeInHierarchy || m_startGamePanel.activeInHierarchy
-            ? m_cameraMarkerCharacter : m_cameraMarkerMain;
+        Transform marker = m_startGamePanel.activeInHierarchy ? m_cameraMarkerStartGame
+            : m_characterSelectScreen.activeInHierarchy ? m_cameraMarkerCharacter : m_cameraMarkerMain;
         if (cam == null || marker == null) return;
         cam.transform.SetPositionAndRotation(marker.position, marker.rotation);
     }

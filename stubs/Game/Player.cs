@@ -43,6 +43,13 @@ public class SaveSystem
 public class ZNetView : MonoBehaviour
 {
     public static bool m_forceDisableInit;
+
+    // A network view registers with the net scene when it wakes; the title screen has none, so only views made
+    // while m_forceDisableInit is set come up without an error.
+    void Awake()
+    {
+        if (!m_forceDisableInit) throw new System.InvalidOperationException("ZNetView " + name + ": no network scene here");
+    }
 }
 
 public class FootStep : MonoBehaviour

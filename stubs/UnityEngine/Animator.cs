@@ -122,12 +122,12 @@ namespace UnityEngine
 
         internal override string Describe()
         {
-            var sb = new StringBuilder("state " + (currentState ?? "-"));
-            sb.Append(string.Format(CultureInfo.InvariantCulture, " t {0:F2}", normalizedTime));
+            var sb = new StringBuilder("state=" + (currentState ?? "-"));
+            sb.Append(string.Format(CultureInfo.InvariantCulture, " t={0:F2}", normalizedTime));
             foreach (KeyValuePair<string, bool> kv in _bools)
                 sb.Append(' ').Append(kv.Key).Append('=').Append(kv.Value ? "true" : "false");
             foreach (string t in _triggers)
-                sb.Append(" trigger ").Append(t);
+                sb.Append(' ').Append(t).Append("=trigger");
             return sb.ToString();
         }
     }

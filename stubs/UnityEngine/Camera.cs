@@ -46,7 +46,7 @@ namespace UnityEngine
             direction = (transform.rotation * local).normalized;
         }
 
-        // For the host's dump: where the main camera sees a transform ("off" = behind it).
+        // For the host's dump: where the main camera sees a transform.
         internal static string ScreenPointOf(Transform t)
         {
             Camera cam = main;
@@ -54,12 +54,12 @@ namespace UnityEngine
                 return null;
             Vector3 s = cam.WorldToScreenPoint(t.position);
             if (s.z <= 0f)
-                return "screen behind camera";
-            return string.Format(CultureInfo.InvariantCulture, "screen ({0:F0}, {1:F0}) depth {2:F2}", s.x, s.y, s.z);
+                return "behind camera";
+            return string.Format(CultureInfo.InvariantCulture, "({0:F0}, {1:F0}) depth {2:F2}", s.x, s.y, s.z);
         }
 
         internal override string Describe() =>
-            string.Format(CultureInfo.InvariantCulture, "camera{0} pos {1} euler {2} fov {3:F1}",
-                isMain ? " main" : "", transform.position, transform.rotation.eulerAngles, fieldOfView);
+            string.Format(CultureInfo.InvariantCulture, "{0}pos={1} euler={2} fov={3:0.#}",
+                isMain ? "main " : "", transform.position, transform.rotation.eulerAngles, fieldOfView);
     }
 }

@@ -47,7 +47,7 @@ namespace UnityEngine
             return true;
         }
 
-        internal override string Describe() => "box center " + center + " size " + size;
+        internal override string Describe() => "center=" + center + " size=" + size;
     }
 
     public class Physics
