@@ -45,7 +45,7 @@ internal static partial class StartScene
         menu.m_removeCharacterDialog = Panel("RemoveCharacterDialog", menu.m_characterSelectScreen.transform);
         menu.m_removeCharacterDialog.SetActive(false);
 
-        menu.m_startGamePanel = Panel("StartGame", canvas);
+        menu.m_startGamePanel = Panel("WorldSelect", canvas);
         Text(menu.m_startGamePanel.transform, "Topic", "Select world", 32f, new Vector2(0f, 300f), new Vector2(600f, 60f));
         Button(menu.m_startGamePanel.transform, "WorldBack", "Back", new Vector2(0f, -400f), new Vector2(200f, 50f), menu.OnWorldBack);
         GameObject saves = Panel("ManageSaves", canvas);
