@@ -74,8 +74,12 @@ public partial class FejdStartup : MonoBehaviour
     {
     }
 
+    // The main menu steps aside while the cinematic plays and comes back when it ends.
     public void OnCinematics()
     {
+        if (CinematicsManager.s_instance == null) return;
+        m_mainMenu.SetActive(false);
+        CinematicsManager.s_instance.Play(() => m_mainMenu.SetActive(true));
     }
 }
 

@@ -14,6 +14,7 @@ internal static partial class StartScene
     static partial void BuildMaterials();
     static partial void BuildCamp(FejdStartup menu);
     static partial void BuildUi(FejdStartup menu);
+    static partial void BuildDecor(FejdStartup menu);
 
     internal static FejdStartup Build()
     {
@@ -54,6 +55,7 @@ internal static partial class StartScene
 
         BuildCamp(menu);
         BuildUi(menu);
+        BuildDecor(menu);
         Host.EndLoad();
         return menu;
     }
