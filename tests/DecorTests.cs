@@ -1,9 +1,10 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using ValheimMenu;
 using Xunit;
 
 namespace Tests
@@ -12,6 +13,17 @@ namespace Tests
     public class DecorTests
     {
         const string Cfg = "BepInEx/config/ValheimMenu/ValheimMenu.cfg";
+
+        // A new game session: the plug-in keeps the language and the click's throttle for one.
+        static TestHost Session()
+        {
+            typeof(Texts).GetField("_pt", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            typeof(UiSfx).GetField("_nextAllowed", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
+            Application.OpenedUrls.Clear();
+            return new TestHost();
+        }
+
+        static int Sounds() => Object.AllLive.OfType<SfxPlay>().Count(s => s.gameObject.activeInHierarchy);
 
         static void Png(TestHost host, string file, int w, int h)
         {
@@ -34,7 +46,6 @@ namespace Tests
         // A left click at a screen point, as the engine's event system sees it.
         static void Click(TestHost host, float x, float y)
         {
-            if (EventSystem.current == null) new GameObject("EventSystem").AddComponent<EventSystem>();
             Input.SetMouse(x, y);
             host.Frames(1);
             Input.SetButton(true);
@@ -53,7 +64,7 @@ namespace Tests
         [Fact]
         public void LogoDiscordAndWelcomeDecorateTheMainMenu()
         {
-            using var host = new TestHost();
+            using var host = Session();
             Png(host, "logo.png", 1000, 400);
             Png(host, "discord.png", 400, 100);
             host.Write(Cfg, "[6 - Logo]\nWidth = 500\nOffsetY = 40\n\n[7 - Discord]\nInviteUrl =  https://discord.gg/vikings  \n" +
@@ -78,8 +89,8 @@ namespace Tests
             Assert.True(Find("Canvas Changelog").activeSelf);
             Assert.Equal(1f, Overlay.alpha);
 
-            Application.OpenedUrls.Clear();
             ClickDiscord(host);
+            Assert.Equal(1, Sounds());
             Assert.Equal(new[] { "https://discord.gg/vikings" }, Application.OpenedUrls);
             Assert.Empty(Host.Errors);
         }
@@ -87,7 +98,7 @@ namespace Tests
         [Fact]
         public void WithoutTheFilesTheOriginalLogoStaysAndNoDiscordShows()
         {
-            using var host = new TestHost();
+            using var host = Session();
             host.Start(240);
 
             Image logo = Find("LOGO").GetComponent<Image>();
@@ -102,7 +113,7 @@ namespace Tests
         [Fact]
         public void LogoPulsesOnlyWhilePulseIsOn()
         {
-            using var host = new TestHost();
+            using var host = Session();
             Png(host, "logo.png", 100, 50);
             host.Start(10);
             Transform logo = Find("LOGO").transform;
@@ -119,20 +130,21 @@ namespace Tests
         [Fact]
         public void EmptyInviteUrlOnlyClicks()
         {
-            using var host = new TestHost();
+            using var host = Session();
             Png(host, "discord.png", 300, 100);
             host.Write(Cfg, "[7 - Discord]\nInviteUrl =    \n");
             host.Start(30);
-            Application.OpenedUrls.Clear();
             ClickDiscord(host);
+            Assert.Equal(1, Sounds());
             Assert.Empty(Application.OpenedUrls);
             Assert.Empty(Host.Errors);
         }
 
         [Fact]
-        public void WelcomeTextFromConfigAndLiveSizeAndPosition()
+        public void WelcomeTextFromConfigElseInTheGamesLanguageAndLiveSizeAndPosition()
         {
-            using var host = new TestHost();
+            using var host = Session();
+            host.Write("language", "Portuguese_Brazilian");
             host.Write(Cfg, "[8 - Boas-vindas]\nTitle = Skål!\nMessage = First line\\nSecond line\n");
             host.Start(5);
             Assert.Equal("Skål!", WelcomeText("Title"));
@@ -144,13 +156,14 @@ namespace Tests
             host.Frames(1);
             Assert.Equal(new Vector2(500f, 300f), Rect("Welcome").sizeDelta);
             Assert.Equal(new Vector2(10f, 20f), Rect("Welcome").anchoredPosition);
-            Assert.Equal("Welcome, viking!", WelcomeText("Title"));
+            Assert.Equal("Bem-vindo, viking!", WelcomeText("Title"));
+            Assert.Equal("First line\nSecond line", WelcomeText("Message"));
         }
 
         [Fact]
         public void HideSettingsChooseWhatClutterGoes()
         {
-            using var host = new TestHost();
+            using var host = Session();
             host.Write(Cfg, "[9 - Esconder]\nHideModdedWarning = false\nHideMerchStore = false\nHideChangelog = true\n");
             host.Start(30);
             Assert.True(Find("Modded_Text").activeSelf);
@@ -161,7 +174,7 @@ namespace Tests
         [Fact]
         public void OverlayFadesAndTakesNoClicksWhileTheMenuIsHidden()
         {
-            using var host = new TestHost();
+            using var host = Session();
             Png(host, "discord.png", 300, 100);
             host.Write(Cfg, "[7 - Discord]\nInviteUrl = https://discord.gg/x\n");
             host.Start(30);
@@ -172,8 +185,8 @@ namespace Tests
             host.Frames(15);
             Assert.Equal(0f, Overlay.alpha);
             Assert.False(Overlay.blocksRaycasts);
-            Application.OpenedUrls.Clear();
             ClickDiscord(host);
+            Assert.Equal(0, Sounds());
             Assert.Empty(Application.OpenedUrls);
 
             host.Menu.OnCharacterBack();
@@ -190,7 +203,7 @@ namespace Tests
         [Fact]
         public void OverlayFadesWhileACinematicPlays()
         {
-            using var host = new TestHost();
+            using var host = Session();
             host.Start(30);
 
             // The game's own cinematic, with the menu left where it is.

@@ -40,6 +40,10 @@ internal static partial class StartScene
         GameObject scroll = Box("PatchLogScroll", changelog.transform, new Vector2(0.5f, 0.5f), new Vector2(0f, -40f), new Vector2(440f, 460f));
         Text(scroll.transform, "Text", "Patch 0.1: bug fixes and improvements", 16f, Vector2.zero, new Vector2(440f, 460f));
 
+        // The decor's texts use the menu's font.
+        TMP_FontAsset font = menu.m_menuList.GetComponentInChildren<TMP_Text>(true).font;
+        foreach (TMP_Text text in main.GetComponentsInChildren<TMP_Text>(true)) text.font = font;
+
         new GameObject("CinematicsManager").AddComponent<CinematicsManager>();
     }
 
