@@ -56,9 +56,8 @@ namespace Tests
 
         static void ClickDiscord(TestHost host)
         {
-            Vector3[] c = new Vector3[4];
-            Rect("Discord").GetWorldCorners(c);
-            Click(host, (c[0].x + c[2].x) / 2f, (c[0].y + c[2].y) / 2f);
+            Vector2 at = Rect("Discord").ScreenRect().center;
+            Click(host, at.x, at.y);
         }
 
         [Fact]
