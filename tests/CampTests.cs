@@ -15,10 +15,9 @@ namespace Tests
     {
         static readonly string[] Names = { "Astrid", "Bjorn", "Eirik", "Frida", "Gunnar", "Helga" };
 
-        // Six profiles char1..char6; the roster order is read afresh, as in a new session.
+        // Six profiles char1..char6.
         static TestHost Camp(params string[] settings)
         {
-            typeof(RosterOrder).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             var host = new TestHost();
             for (int i = 0; i < Names.Length; i++) host.Write($"characters/char{i + 1}.fch", Names[i] + "\n");
             host.LoadPlugin();

@@ -14,15 +14,6 @@ namespace Tests
     {
         const string Cfg = "BepInEx/config/ValheimMenu/ValheimMenu.cfg";
 
-        // A new game session: the plug-in keeps the language and the click's throttle for one.
-        static TestHost Session()
-        {
-            typeof(Texts).GetField("_pt", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            typeof(UiSfx).GetField("_nextAllowed", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
-            Application.OpenedUrls.Clear();
-            return new TestHost();
-        }
-
         static int Sounds() => Object.AllLive.OfType<SfxPlay>().Count(s => s.gameObject.activeInHierarchy);
 
         static void Png(TestHost host, string file, int w, int h)
@@ -63,7 +54,7 @@ namespace Tests
         [Fact]
         public void LogoDiscordAndWelcomeDecorateTheMainMenu()
         {
-            using var host = Session();
+            using var host = new TestHost();
             Png(host, "logo.png", 1000, 400);
             Png(host, "discord.png", 400, 100);
             host.Write(Cfg, "[6 - Logo]\nWidth = 500\nOffsetY = 40\n\n[7 - Discord]\nInviteUrl =  https://discord.gg/vikings  \n" +
@@ -97,7 +88,7 @@ namespace Tests
         [Fact]
         public void WithoutTheFilesTheOriginalLogoStaysAndNoDiscordShows()
         {
-            using var host = Session();
+            using var host = new TestHost();
             host.Start(240);
 
             Image logo = Find("LOGO").GetComponent<Image>();
@@ -112,7 +103,7 @@ namespace Tests
         [Fact]
         public void LogoPulsesOnlyWhilePulseIsOn()
         {
-            using var host = Session();
+            using var host = new TestHost();
             Png(host, "logo.png", 100, 50);
             host.Start(10);
             Transform logo = Find("LOGO").transform;
@@ -129,7 +120,7 @@ namespace Tests
         [Fact]
         public void EmptyInviteUrlOnlyClicks()
         {
-            using var host = Session();
+            using var host = new TestHost();
             Png(host, "discord.png", 300, 100);
             host.Write(Cfg, "[7 - Discord]\nInviteUrl =    \n");
             host.Start(30);
@@ -142,7 +133,7 @@ namespace Tests
         [Fact]
         public void WelcomeTextFromConfigElseInTheGamesLanguageAndLiveSizeAndPosition()
         {
-            using var host = Session();
+            using var host = new TestHost();
             host.Write("language", "Portuguese_Brazilian");
             host.Write(Cfg, "[8 - Boas-vindas]\nTitle = Skål!\nMessage = First line\\nSecond line\n");
             host.Start(5);
@@ -162,7 +153,7 @@ namespace Tests
         [Fact]
         public void HideSettingsChooseWhatClutterGoes()
         {
-            using var host = Session();
+            using var host = new TestHost();
             host.Write(Cfg, "[9 - Esconder]\nHideModdedWarning = false\nHideMerchStore = false\nHideChangelog = true\n");
             host.Start(30);
             Assert.True(Find("Modded_Text").activeSelf);
@@ -173,7 +164,7 @@ namespace Tests
         [Fact]
         public void OverlayFadesAndTakesNoClicksWhileTheMenuIsHidden()
         {
-            using var host = Session();
+            using var host = new TestHost();
             Png(host, "discord.png", 300, 100);
             host.Write(Cfg, "[7 - Discord]\nInviteUrl = https://discord.gg/x\n");
             host.Start(30);
@@ -202,7 +193,7 @@ namespace Tests
         [Fact]
         public void OverlayFadesWhileACinematicPlays()
         {
-            using var host = Session();
+            using var host = new TestHost();
             host.Start(30);
 
             // The game's own cinematic, with the menu left where it is.

@@ -14,11 +14,8 @@ namespace Tests
     {
         static readonly string[] Names = { "Astrid", "Bjorn", "Ragnar", "Sigrid", "Torvald", "Yrsa" };
 
-        // Each test is a new game session: the plug-in keeps the language, the saved order and the sound's throttle for one.
         static TestHost Session(string language = null, string order = null)
         {
-            foreach (var (type, field, value) in new[] { (typeof(Texts), "_pt", (object)null), (typeof(RosterOrder), "_keys", null), (typeof(UiSfx), "_nextAllowed", 0f) })
-                type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
             var host = new TestHost();
             for (int i = 0; i < Names.Length; i++) host.Write("characters/char" + (i + 1) + ".fch", Names[i] + "\n");
             if (language != null) host.Write("language", language);

@@ -19,12 +19,6 @@ namespace Tests
             + "rock_ash: _MainTex=rock.png, _MossTex=Ash_d.png\n"
             + "stone_floor: _MainTex=stone.png\n";
 
-        public SeasonTests()
-        {
-            // The plug-in scans Custom/ once per game process; each test is a new game.
-            AccessTools.Field(typeof(ValheimMenu.SeasonPainter), "_customFiles").SetValue(null, null);
-        }
-
         static TestHost Game()
         {
             TestHost host = new TestHost();

@@ -21,6 +21,13 @@ namespace Tests
 
         internal TestHost()
         {
+            // Each test is a new game process: the plug-in reads the language, the saved roster order and the
+            // Custom/ folder once a process, and throttles its click sound across it.
+            foreach (var (type, field, value) in new[] { (typeof(ValheimMenu.Texts), "_pt", (object)null),
+                         (typeof(ValheimMenu.RosterOrder), "_keys", null), (typeof(ValheimMenu.UiSfx), "_nextAllowed", 0f),
+                         (typeof(ValheimMenu.SeasonPainter), "_customFiles", null) })
+                type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
+            Application.OpenedUrls.Clear();
             Host.Reset();
             Directory.CreateDirectory(ConfigDir);
             Paths.ConfigPath = ConfigDir;
