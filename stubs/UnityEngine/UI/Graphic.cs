@@ -92,9 +92,12 @@ namespace UnityEngine.UI
         public Sprite sprite { get; set; }
         public Type type { get; set; }
         public bool preserveAspect { internal get; set; }
+        // Shown in place of sprite while set (a button's sprite swap).
+        internal Sprite overrideSprite;
 
         internal override string Describe() =>
-            "sprite=" + (sprite != null ? sprite.Label : "none") + " " + Look() + (sprite != null ? " " + type : "")
+            "sprite=" + (sprite != null ? sprite.Label : "none") + (overrideSprite != null ? " shown=" + overrideSprite.Label : "")
+            + " " + Look() + (sprite != null ? " " + type : "")
             + (preserveAspect ? " preserveAspect" : "");
     }
 

@@ -47,7 +47,11 @@ namespace UnityEngine.UI
         internal bool IsNone => _set && _mode == Mode.None;
     }
 
-    public struct SpriteState { }
+    public struct SpriteState
+    {
+        // The sprites the sprite-swap transition shows per state (none: the image's own sprite).
+        internal Sprite highlightedSprite, pressedSprite, selectedSprite, disabledSprite;
+    }
 
     public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler,
         ISelectHandler, IDeselectHandler
@@ -57,7 +61,12 @@ namespace UnityEngine.UI
             ColorTint,
         }
 
+        // The engine's sprite-swap transition (only ColorTint is named by the plug-in).
+        internal const Transition SpriteSwap = (Transition)1;
+
         ColorBlock _colors = ColorBlock.defaultColorBlock;
+        SpriteState _sprites;
+        Transition _transition;
         bool _interactable = true;
         Graphic _targetGraphic;
         bool _inside, _down, _selected;
@@ -65,9 +74,9 @@ namespace UnityEngine.UI
         public ColorBlock colors { get => _colors; set { _colors = value; Refresh(); } }
         public bool interactable { get => _interactable; set { _interactable = value; Refresh(); } }
         public Navigation navigation { internal get; set; }
-        public SpriteState spriteState { get; set; }
+        public SpriteState spriteState { get => _sprites; set { _sprites = value; Refresh(); } }
         public Graphic targetGraphic { get => _targetGraphic; set { _targetGraphic = value; Refresh(); } }
-        public Transition transition { get; set; }
+        public Transition transition { get => _transition; set { _transition = value; Refresh(); } }
 
         // Interactable itself and by every canvas group above it.
         internal bool IsInteractable() => _interactable && CanvasGroup.AllowsInteraction(gameObject);
@@ -75,11 +84,20 @@ namespace UnityEngine.UI
         internal string State =>
             !IsInteractable() ? "disabled" : _down && _inside ? "pressed" : _selected ? "selected" : _inside ? "highlighted" : "normal";
 
-        // The colour tint transition, applied at once (the fade is not timed).
+        // The colour tint or sprite swap transition, applied at once (the fade is not timed).
         void Refresh()
         {
-            if (_targetGraphic == null || transition != Transition.ColorTint) return;
+            if (_targetGraphic == null) return;
             string s = State;
+            if (_targetGraphic is Image image)
+                image.overrideSprite = transition != SpriteSwap ? null : s == "disabled" ? _sprites.disabledSprite
+                    : s == "pressed" ? _sprites.pressedSprite : s == "selected" ? _sprites.selectedSprite
+                    : s == "highlighted" ? _sprites.highlightedSprite : null;
+            if (transition != Transition.ColorTint)
+            {
+                _targetGraphic.tint = Color.white;
+                return;
+            }
             Color c = s == "disabled" ? _colors.disabledColor : s == "pressed" ? _colors.pressedColor
                 : s == "selected" ? _colors.selectedColor : s == "highlighted" ? _colors.highlightedColor : _colors.normalColor;
             _targetGraphic.tint = c * _colors.colorMultiplier;
@@ -109,7 +127,8 @@ namespace UnityEngine.UI
         void ISelectHandler.OnSelect(BaseEventData eventData) { _selected = true; Refresh(); }
         void IDeselectHandler.OnDeselect(BaseEventData eventData) { _selected = false; Refresh(); }
 
-        internal override string Describe() => "interactable=" + IsInteractable() + " " + State;
+        internal override string Describe() =>
+            "interactable=" + IsInteractable() + " " + State + (transition == SpriteSwap ? " transition=SpriteSwap" : "");
     }
 
     public class Button : Selectable, IPointerClickHandler
