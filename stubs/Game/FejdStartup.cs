@@ -70,8 +70,11 @@ public partial class FejdStartup : MonoBehaviour
         if (instance == this) instance = null;
     }
 
+    // Opens the settings panel, or closes it when open.
     public void OnButtonSettings()
     {
+        Settings settings = GetComponentInChildren<Settings>(true);
+        if (settings != null) settings.gameObject.SetActive(!settings.gameObject.activeSelf);
     }
 
     // The main menu steps aside while the cinematic plays and comes back when it ends.

@@ -15,6 +15,7 @@ internal static partial class StartScene
     static partial void BuildCamp(FejdStartup menu);
     static partial void BuildUi(FejdStartup menu);
     static partial void BuildDecor(FejdStartup menu);
+    static partial void BuildSkin(FejdStartup menu);
 
     internal static FejdStartup Build()
     {
@@ -56,6 +57,7 @@ internal static partial class StartScene
         BuildCamp(menu);
         BuildUi(menu);
         BuildDecor(menu);
+        BuildSkin(menu);
         Host.EndLoad();
         return menu;
     }
