@@ -129,6 +129,7 @@ namespace ValheimMenu
 
         void Update()
         {
+            if (Removed) return;
             if (!_started) { TryInit(); if (!_started) return; }
             // a cor base pode mudar por fora: guarda o valor que deve voltar
             if (Label != null && Label.color != _lastApplied) _baseColor = Label.color;

@@ -134,12 +134,14 @@ namespace Tests
             string before = Snapshot();
             host.Frames(5);
             host.Menu.ShowCharacterSelection();
-            host.Frames(2);
+            Input.SetMouse(1080f, 220f); // hovered while the skin goes
+            host.Frames(20);
             Assert.NotEqual(before, Snapshot());
 
             host.Set("10 - Visual", "Enabled", "false");
             host.Frames(2);
             Assert.Equal(before, Snapshot());
+            Assert.Equal(1f, At(host, "GUI/CharacterSelection/SelectCharacter/Start").localScale.x);
             Assert.Empty(host.Menu.GetComponentsInChildren<MenuFx>(true));
             Assert.DoesNotContain(host.Menu.GetComponentsInChildren<Transform>(true), t => t.gameObject.name.StartsWith("VM_"));
             Assert.Empty(Host.Errors);
