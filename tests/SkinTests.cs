@@ -48,7 +48,7 @@ namespace Tests
             Rgb(SkinConfig.TitleColor.Value, Get<TMP_Text>(host, "GUI/CharacterSelection/Topic").color);
             Rgb(SkinConfig.TextColor.Value, Get<TMP_Text>(host, "GUI/CharacterSelection/Hint").color);
             Assert.Equal(new Color(1f, 0.5f, 0.1f, 1f), Get<TMP_Text>(host, "GUI/CharacterSelection/NewCharacterPanel/ErrorText").color);
-            Assert.Equal("AveriaSerifLibre-Bold SDF", Get<TMP_Text>(host, "GUI/Menu/MenuList/StartGame/Text").font.name);
+            Assert.Equal(Get<TMP_Text>(host, "GUI/Menu/MenuList/StartGame/Text").font, Get<TMP_Text>(host, "GUI/CharacterSelection/Topic").font);
 
             // Overlapping panels: the menu panel's colour moves to a trim that ends above the version panel.
             Assert.Equal(0f, Get<Image>(host, "GUI/Menu/MenuPanel").color.a);
@@ -76,9 +76,9 @@ namespace Tests
             host.Frames(5);
 
             foreach (string path in new[] { "GUI/CharacterSelection/Topic", "GUI/CharacterSelection/NewCharacterPanel/Topic",
-                         "GUI/StartGame/CreateWorld/Topic" })
+                         "GUI/WorldSelect/CreateWorld/Topic" })
                 Assert.True(HasChild(At(host, path), "VM_Separator"), path);
-            foreach (string path in new[] { "GUI/Settings/Topic", "GUI/StartGame/Topic", "GUI/StartGame/ServerOptions/Topic",
+            foreach (string path in new[] { "GUI/Settings/Topic", "GUI/WorldSelect/Topic", "GUI/WorldSelect/ServerOptions/Topic",
                          "GUI/ManageSaves/Topic", "GUI/CharacterSelection/SelectCharacter/CharacterName", "GUI/CharacterSelection/Subtitle" })
                 Assert.False(HasChild(At(host, path), "VM_Separator"), path);
             Rgb(SkinConfig.TitleColor.Value, host.Menu.m_csName.color);

@@ -1,11 +1,10 @@
 // Stand-in for the start scene's menu art that a skin restyles: woodpanel backdrops, button sprites with frame/glow
-// overlays, a divider, title and amber/orange texts, the menu fonts, the settings panel with its tabs, the
+// overlays, title and amber/orange texts in two fonts, the settings panel with its tabs, the
 // new-character name field and the create-world, server-options and manage-saves panels.
 using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 internal static partial class StartScene
@@ -21,14 +20,13 @@ internal static partial class StartScene
         Sprite Art(string name, int width, int height) =>
             art.TryGetValue(name, out Sprite s) ? s : art[name] = MakeSprite(name, width, height);
 
-        // Main menu: a panel behind the list, a version panel over its lower part, the divider.
+        // Main menu: a panel behind the list, a version panel over its lower part (the divider is the changelog's).
         Transform main = menu.m_mainMenu.transform;
         Image menuPanel = Picture(main, "MenuPanel", Art("woodpanel_menu", 64, 64), new Vector2(0f, 0.5f), new Vector2(100f, 0f), new Vector2(340f, 480f));
         Image version = Picture(main, "VersionPanel", Art("woodpanel_version", 64, 64), new Vector2(0f, 0.5f), new Vector2(90f, -235f), new Vector2(360f, 110f));
         menuPanel.transform.SetSiblingIndex(0);
         version.transform.SetSiblingIndex(1);
         Text(version.transform, "Version", "0.217.46 modded", 18f, Vector2.zero, new Vector2(300f, 30f)).color = Orange;
-        Picture(main, "Divider", Art("divider_line", 256, 16), new Vector2(0f, 0.5f), new Vector2(120f, 280f), new Vector2(300f, 16f));
 
         // Character screen: a title, the bar under the name, amber source info, an orange hint, overlays on two buttons.
         Transform screen = menu.m_characterSelectScreen.transform;
@@ -88,12 +86,11 @@ internal static partial class StartScene
             .GetComponent<Image>().sprite = Art("button", 64, 32);
         settings.SetActive(false);
 
-        // The game's two menu fonts: body texts in Averia, the rest in Norse.
-        TMP_FontAsset norse = Font("Norse SDF"), averia = Font("AveriaSerifLibre-Bold SDF");
+        // The new texts: big ones in the display font, the others in the menu's font.
+        TMP_FontAsset body = menu.GetComponentsInChildren<TMP_Text>(true).Select(t => t.font).First(f => f != null);
+        TMP_FontAsset norse = new TMP_FontAsset { name = "Norse", material = new Material("Norse Atlas Material", "TextMeshPro/Distance Field", "_MainTex") };
         foreach (TMP_Text t in menu.GetComponentsInChildren<TMP_Text>(true))
-            if (t.font == null) t.font = t.fontSize < 24f ? averia : norse;
-
-        if (!Object.AllLive.OfType<EventSystem>().Any()) new GameObject("EventSystem", typeof(EventSystem));
+            if (t.font == null) t.font = t.fontSize < 24f ? body : norse;
     }
 
     static Sprite MakeSprite(string name, int width, int height)
@@ -124,7 +121,4 @@ internal static partial class StartScene
 
     static T Child<T>(Transform parent, string name) =>
         parent.Children.First(c => c.name == name).GetComponent<T>();
-
-    static TMP_FontAsset Font(string name) =>
-        new TMP_FontAsset { name = name, material = new Material(name + " Material", "TextMeshPro/Distance Field") };
 }
