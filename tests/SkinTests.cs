@@ -79,7 +79,7 @@ namespace Tests
                          "GUI/WorldSelect/CreateWorld/Topic" })
                 Assert.True(HasChild(At(host, path), "VM_Separator"), path);
             foreach (string path in new[] { "GUI/Settings/Topic", "GUI/WorldSelect/Topic", "GUI/WorldSelect/ServerOptions/Topic",
-                         "GUI/ManageSaves/Topic", "GUI/CharacterSelection/SelectCharacter/CharacterName", "GUI/CharacterSelection/Subtitle" })
+                         "GUI/ManageSaves/Topic", "GUI/CharacterSelection/SelectCharacter/CharacterTopic", "GUI/CharacterSelection/Subtitle" })
                 Assert.False(HasChild(At(host, path), "VM_Separator"), path);
             Rgb(SkinConfig.TitleColor.Value, host.Menu.m_csName.color);
         }

@@ -14,7 +14,6 @@ namespace UnityEngine
         internal void Bind(GameObject go)
         {
             _gameObject = go;
-            name = go.name;
         }
 
         internal void MarkDestroyed()

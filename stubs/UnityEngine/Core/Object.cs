@@ -21,7 +21,18 @@ namespace UnityEngine
         readonly int _id;
         internal bool Destroyed;
 
-        public string name { get; set; } = "";
+        string _name = "";
+
+        // A component's name is its game object's, as in the engine.
+        public string name
+        {
+            get => this is Component c && c.gameObject != null ? c.gameObject.name : _name;
+            set
+            {
+                if (this is Component c && c.gameObject != null) c.gameObject.name = value;
+                else _name = value;
+            }
+        }
 
         public Object()
         {
