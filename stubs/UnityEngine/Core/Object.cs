@@ -127,7 +127,7 @@ namespace UnityEngine
             foreach (FieldInfo f in Fields(GetType()))
             {
                 object v = f.GetValue(this);
-                if (v != null && !(v is Object) && !(v is string) && v.GetType().IsClass && v.GetType().IsSerializable)
+                if (v != null && !(v is Object) && !(v is string) && v.GetType().IsClass && v.GetType().IsDefined(typeof(SerializableAttribute), false))
                     v = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(v, null);
                 f.SetValue(copy, v);
             }
