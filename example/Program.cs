@@ -2,6 +2,7 @@
 // the commands of a script (or stdin), one a line. See README.md.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -37,11 +38,11 @@ static class Program
             switch (w[0])
             {
                 case "frames":
-                    for (int i = int.Parse(rest); i > 0; i--) Host.Step(1f / 60f);
+                    for (int i = int.Parse(rest, CultureInfo.InvariantCulture); i > 0; i--) Host.Step(1f / 60f);
                     break;
                 case "mouse":
                     string[] xy = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                    Input.SetMouse(float.Parse(xy[0]), float.Parse(xy[1]));
+                    Input.SetMouse(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
                     break;
                 case "down":
                 case "up":

@@ -29,7 +29,7 @@ namespace BepInEx
             Metadata = metadata;
         }
 
-        public BepInPlugin Metadata { get; internal set; }
+        public BepInPlugin Metadata { get; }
     }
 
     public static class Paths

@@ -41,13 +41,13 @@ namespace BepInEx.Configuration
         public T Value
         {
             get => _value;
-            set
+            internal set
             {
                 T v = Clamp(value);
                 if (EqualityComparer<T>.Default.Equals(v, _value)) return;
                 _value = v;
                 SettingChanged?.Invoke(this, EventArgs.Empty);
-                _file.SaveIfBound();
+                _file.Save();
             }
         }
 

@@ -26,8 +26,6 @@ namespace BepInEx.Configuration
 
         public string ConfigFilePath { get; }
 
-        // Like the loader: every Bind and every value change writes the file.
-        internal bool SaveOnConfigSet { get; set; } = true;
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) =>
             Bind(section, key, defaultValue, new ConfigDescription(description, null));
@@ -43,7 +41,8 @@ namespace BepInEx.Configuration
                 if (TryParse(text, typeof(T), out object parsed)) entry.Load((T)parsed);
             }
             _entries.Add(entry);
-            SaveIfBound();
+            // Like the loader: every Bind and every value change writes the file.
+            Save();
             return entry;
         }
 
@@ -75,11 +74,6 @@ namespace BepInEx.Configuration
                 if (eq < 0) continue;
                 _orphans[(section, line.Substring(0, eq).Trim())] = line.Substring(eq + 1).Trim();
             }
-        }
-
-        internal void SaveIfBound()
-        {
-            if (SaveOnConfigSet) Save();
         }
 
         internal void Save()

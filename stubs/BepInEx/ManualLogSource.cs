@@ -19,8 +19,6 @@ namespace BepInEx.Logging
         public void LogDebug(object data) => Log("Debug", data);
         public void LogInfo(object data) => Log("Info", data);
         public void LogWarning(object data) => Log("Warning", data);
-        internal void LogError(object data) => Log("Error", data);
-        internal void LogMessage(object data) => Log("Message", data);
 
         void Log(string level, object data)
         {

@@ -75,14 +75,14 @@ public partial class FejdStartup
     {
     }
 
-    public void OnCharacterBack()
+    internal void OnCharacterBack()
     {
         ClearCharacterPreview();
         m_characterSelectScreen.SetActive(false);
         m_mainMenu.SetActive(true);
     }
 
-    public void OnWorldBack()
+    internal void OnWorldBack()
     {
         m_startGamePanel.SetActive(false);
         ShowCharacterSelection();

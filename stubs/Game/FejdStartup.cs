@@ -26,9 +26,9 @@ public partial class FejdStartup : MonoBehaviour
     public TMP_Text m_csName;
     public TMP_Text m_csSourceInfo;
     public Transform m_characterPreviewPoint;
-    public Transform m_cameraMarkerMain;
+    internal Transform m_cameraMarkerMain;
     public Transform m_cameraMarkerCharacter;
-    public Transform m_cameraMarkerStartGame;
+    internal Transform m_cameraMarkerStartGame;
     public GameObject m_playerPrefab;
     public float m_characterRotateSpeed = 4f;
     public float m_characterRotateSpeedGamepad = 200f;

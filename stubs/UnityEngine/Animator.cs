@@ -27,11 +27,9 @@ namespace UnityEngine
         // State names of layer 0 ("Base Layer"), in the order they were added.
         List<string> _states = new List<string>();
         Dictionary<string, bool> _bools = new Dictionary<string, bool>();
-        HashSet<string> _triggers = new HashSet<string>();
 
         internal string currentState;
         internal float normalizedTime;
-        internal float transitionDuration;
 
         public AnimatorCullingMode cullingMode { internal get; set; }
         public AnimatorUpdateMode updateMode { internal get; set; }
@@ -78,7 +76,6 @@ namespace UnityEngine
                 return;
             currentState = s;
             this.normalizedTime = normalizedTime;
-            transitionDuration = 0f;
         }
 
         public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration, int layer)
@@ -88,18 +85,16 @@ namespace UnityEngine
                 return;
             currentState = s;
             normalizedTime = 0f;
-            transitionDuration = fixedTransitionDuration;
         }
 
         public void SetBool(string name, bool value) => _bools[name] = value;
 
         internal bool GetBool(string name) => _bools.TryGetValue(name, out bool v) && v;
 
-        internal void SetTrigger(string name) => _triggers.Add(name);
-
-        internal bool IsTriggerSet(string name) => _triggers.Contains(name);
-
-        public void ResetTrigger(string name) => _triggers.Remove(name);
+        // Nothing in the scene sets a trigger, so there is none to reset.
+        public void ResetTrigger(string name)
+        {
+        }
 
         // Humanoid rigs map the head bone to the descendant named "Head".
         public Transform GetBoneTransform(HumanBodyBones humanBoneId)
@@ -117,7 +112,6 @@ namespace UnityEngine
             base.AfterClone();
             _states = new List<string>(_states);
             _bools = new Dictionary<string, bool>(_bools);
-            _triggers = new HashSet<string>(_triggers);
         }
 
         internal override string Describe()
@@ -126,8 +120,6 @@ namespace UnityEngine
             sb.Append(string.Format(CultureInfo.InvariantCulture, " t={0:F2}", normalizedTime));
             foreach (KeyValuePair<string, bool> kv in _bools)
                 sb.Append(' ').Append(kv.Key).Append('=').Append(kv.Value ? "true" : "false");
-            foreach (string t in _triggers)
-                sb.Append(' ').Append(t).Append("=trigger");
             return sb.ToString();
         }
     }

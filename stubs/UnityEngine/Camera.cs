@@ -35,17 +35,6 @@ namespace UnityEngine
             return new Vector3((nx + 1f) * 0.5f * Screen.width, (ny + 1f) * 0.5f * Screen.height, v.z);
         }
 
-        // The world ray through a screen pixel (the inverse of WorldToScreenPoint at depth 1).
-        internal void ScreenPointToRay(Vector3 screen, out Vector3 origin, out Vector3 direction)
-        {
-            float tanHalf = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
-            float nx = screen.x / Screen.width * 2f - 1f;
-            float ny = screen.y / Screen.height * 2f - 1f;
-            Vector3 local = new Vector3(nx * tanHalf * aspect, ny * tanHalf, 1f);
-            origin = transform.position;
-            direction = (transform.rotation * local).normalized;
-        }
-
         // For the host's dump: where the main camera sees a transform.
         internal static string ScreenPointOf(Transform t)
         {

@@ -12,7 +12,6 @@ namespace UnityEngine
     {
         public Vector3 point { get; internal set; }
         internal float distance;
-        internal Collider collider;
     }
 
     public class Collider : Component
@@ -74,7 +73,7 @@ namespace UnityEngine
                     continue;
                 if (found && t >= hitInfo.distance)
                     continue;
-                hitInfo = new RaycastHit { point = origin + dir * t, distance = t, collider = col };
+                hitInfo = new RaycastHit { point = origin + dir * t, distance = t };
                 found = true;
             }
             return found;

@@ -76,7 +76,7 @@ namespace UnityEngine
                 Vector2 r = AnchorReference();
                 return new Vector3(r.x + _anchoredPosition.x, r.y + _anchoredPosition.y, _z);
             }
-            set
+            internal set
             {
                 if (IsScreenRoot) return;
                 Vector2 r = AnchorReference();

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Sprite and SpriteMeshType (a texture region with a 9-slice border; no mesh).
+// Stand-in for the Unity engine's Sprite and SpriteMeshType (a texture to draw; no mesh).
 namespace UnityEngine
 {
     public enum SpriteMeshType
@@ -8,11 +8,6 @@ namespace UnityEngine
 
     public sealed class Sprite : Object
     {
-        internal Rect rect;
-        internal Vector2 pivot;
-        internal float pixelsPerUnit;
-        internal Vector4 border;
-
         Sprite() { }
 
         public Texture2D texture { get; private set; }
@@ -23,7 +18,7 @@ namespace UnityEngine
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude,
             SpriteMeshType meshType, Vector4 border)
         {
-            return new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, border = border };
+            return new Sprite { texture = texture };
         }
 
         // The name shown in dumps: the sprite's own, else its texture's.

@@ -55,7 +55,7 @@ namespace UnityEngine
                 _components.Remove(_transform);
                 _components.Insert(0, _transform);
                 _transform.TakeOver(old);
-                old.Destroyed = true;
+                old.MarkDestroyed();
                 return _transform;
             }
             Component c = Attach(type);
@@ -105,7 +105,7 @@ namespace UnityEngine
         }
 
         // Instantiate: the whole hierarchy is copied and references inside it point at the copies.
-        internal GameObject CloneHierarchy(Transform parent)
+        internal GameObject CloneHierarchy(Action<Transform> place)
         {
             var map = new Dictionary<Object, Object>();
             var all = new List<Object>();
@@ -117,7 +117,7 @@ namespace UnityEngine
             root.Persistent = false;
             root.scene = SceneManagement.SceneManager.ActiveName;
             root.transform.DetachRaw();
-            if (parent != null) root.transform.SetParent(parent, false);
+            place?.Invoke(root.transform);
             foreach (Object o in all) map[o].AfterClone();
             foreach (Object o in all)
                 if (map[o] is Component c && !(c is Transform)) Host.Added(c);

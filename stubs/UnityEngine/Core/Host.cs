@@ -29,13 +29,15 @@ namespace UnityEngine
             }
             if (m == null) return;
             try { m.Invoke(c, null); }
-            catch (TargetInvocationException e)
-            {
-                // Like the engine: the exception is logged and the frame goes on.
-                string line = "[Exception] " + type.Name + "." + message + ": " + e.InnerException;
-                Errors.Add(line);
-                Console.WriteLine(line);
-            }
+            catch (TargetInvocationException e) { Report(type.Name + "." + message, e.InnerException); }
+        }
+
+        // Like the engine: an exception in a message or handler is logged and the frame goes on.
+        internal static void Report(string where, Exception e)
+        {
+            string line = "[Exception] " + where + ": " + e;
+            Errors.Add(line);
+            Console.WriteLine(line);
         }
 
         internal static void Added(Component c)
@@ -139,8 +141,13 @@ namespace UnityEngine
                 if (Runs(c) && c.Started) Call(c, "Update");
             foreach (Component c in All.ToArray())
                 if (Runs(c) && c.Started) Call(c, "LateUpdate");
-            foreach (Object o in DestroyQueue.ToArray()) o.DestroyNow();
-            DestroyQueue.Clear();
+            // Objects destroyed by an OnDestroy during this go at once too.
+            while (DestroyQueue.Count > 0)
+            {
+                Object[] due = DestroyQueue.ToArray();
+                DestroyQueue.Clear();
+                foreach (Object o in due) o.DestroyNow();
+            }
             Input.EndFrame();
         }
 
@@ -178,8 +185,8 @@ namespace UnityEngine
         // component's visible state.
         internal static void Dump(string rootName, TextWriter w)
         {
-            IEnumerable<GameObject> roots = rootName == null ? Roots() : Object.AllLive.OfType<GameObject>().Where(g => g.name == rootName).Take(1);
-            foreach (GameObject go in roots) Dump(go.transform, 0, w);
+            foreach (GameObject go in rootName == null ? Roots() : new[] { Find(rootName) })
+                if (go != null) Dump(go.transform, 0, w);
         }
 
         static void Dump(Transform t, int depth, TextWriter w)

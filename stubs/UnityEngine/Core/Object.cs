@@ -10,7 +10,6 @@ namespace UnityEngine
     public enum FindObjectsSortMode
     {
         None,
-        InstanceID,
     }
 
     public class Object
@@ -89,8 +88,8 @@ namespace UnityEngine
         internal virtual void DestroyNow()
         {
             if (Destroyed) return;
-            Destroyed = true;
             Live.Remove(this);
+            Destroyed = true;
             OnDestroyedInternal();
         }
 
@@ -107,17 +106,20 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object
         {
-            if (original is GameObject go) return (T)(Object)go.CloneHierarchy(null);
-            if (original is Component c) return (T)(Object)c.gameObject.CloneHierarchy(null).GetComponent(c.GetType());
-            return (T)original.CloneAsset();
+            return Instantiate(original, null);
         }
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
-            T copy = Instantiate(original);
-            GameObject go = copy as GameObject ?? (copy as Component)?.gameObject;
-            go?.transform.SetPositionAndRotation(position, rotation);
-            return copy;
+            return Instantiate(original, t => t.SetPositionAndRotation(position, rotation));
+        }
+
+        // A game object or component is copied with its whole hierarchy, placed before it wakes.
+        static T Instantiate<T>(T original, Action<Transform> place) where T : Object
+        {
+            if (original is GameObject go) return (T)(Object)go.CloneHierarchy(place);
+            if (original is Component c) return (T)(Object)c.gameObject.CloneHierarchy(place).GetComponent(c.GetType());
+            return (T)original.CloneAsset();
         }
 
         // A ScriptableObject or other asset: its fields are copied, plain serializable class fields deeply.
@@ -126,6 +128,7 @@ namespace UnityEngine
             Object copy = (Object)Activator.CreateInstance(GetType(), true);
             foreach (FieldInfo f in Fields(GetType()))
             {
+                if (f.DeclaringType == typeof(Object)) continue;
                 object v = f.GetValue(this);
                 if (v != null && !(v is Object) && !(v is string) && v.GetType().IsClass && v.GetType().IsDefined(typeof(SerializableAttribute), false))
                     v = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(v, null);

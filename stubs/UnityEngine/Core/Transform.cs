@@ -13,8 +13,6 @@ namespace UnityEngine
         Vector3 _localScale = Vector3.one;
 
         internal IReadOnlyList<Transform> Children => _children;
-        internal int childCount => _children.Count;
-        internal Transform GetChild(int index) => _children[index];
 
         internal virtual void OnHierarchyChanged() { }
 
@@ -23,12 +21,12 @@ namespace UnityEngine
         public virtual Vector3 localPosition
         {
             get => _localPosition;
-            set => _localPosition = value;
+            internal set => _localPosition = value;
         }
 
         public Quaternion localRotation
         {
-            get => _localRotation.Normalized();
+            internal get => _localRotation.Normalized();
             set => _localRotation = value.Normalized();
         }
 

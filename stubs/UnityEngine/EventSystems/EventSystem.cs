@@ -169,7 +169,7 @@ namespace UnityEngine.EventSystems
             {
                 // Like the engine: an exception in a handler is logged and the others still run.
                 try { call(h); }
-                catch (Exception e) { Console.WriteLine("[Exception] " + h.GetType().Name + " (" + typeof(T).Name + "): " + e); }
+                catch (Exception e) { Host.Report(h.GetType().Name + " (" + typeof(T).Name + ")", e); }
             }
             return handlers.Count > 0;
         }

@@ -16,10 +16,6 @@ namespace UnityEngine
             this.a = a;
         }
 
-        internal Color ToColor() => Color.FromColor32(this);
-
-        internal static Color ToColor(Color32 c) => Color.FromColor32(c);
-
         public override string ToString() => $"RGBA({r}, {g}, {b}, {a})";
     }
 }

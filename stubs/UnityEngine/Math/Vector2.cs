@@ -31,8 +31,6 @@ namespace UnityEngine
         internal static Vector2 Sub(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
         internal static Vector2 Mul(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
         internal static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
-        internal static Vector3 ToV3(Vector2 v) => new Vector3(v.x, v.y, 0f);
-
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
 
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
