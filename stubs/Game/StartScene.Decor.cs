@@ -40,26 +40,10 @@ internal static partial class StartScene
         GameObject scroll = Box("PatchLogScroll", changelog.transform, new Vector2(0.5f, 0.5f), new Vector2(0f, -40f), new Vector2(440f, 460f));
         Text(scroll.transform, "Text", "Patch 0.1: bug fixes and improvements", 16f, Vector2.zero, new Vector2(440f, 460f));
 
-        // The decor's texts use the menu's font.
-        TMP_FontAsset font = menu.m_menuList.GetComponentInChildren<TMP_Text>(true).font;
-        foreach (TMP_Text text in main.GetComponentsInChildren<TMP_Text>(true)) text.font = font;
-
         new GameObject("CinematicsManager").AddComponent<CinematicsManager>();
     }
 
-    // An image with a sprite of its own texture (one colour), both named after the art.
-    static Image DecorPicture(Transform parent, string name, Vector2 position, Vector2 size, string art, int w, int h, Color32 colour)
-    {
-        var tex = new Texture2D(w, h, TextureFormat.RGBA32, false) { name = art };
-        var pixels = new Color32[w * h];
-        for (int i = 0; i < pixels.Length; i++) pixels[i] = colour;
-        tex.SetPixels32(pixels);
-        tex.Apply(false);
-        Sprite sprite = Sprite.Create(tex, new Rect(0f, 0f, w, h), new Vector2(0.5f, 0.5f), 100f);
-        sprite.name = art;
-        Image image = Box(name, parent, new Vector2(0.5f, 0.5f), position, size).AddComponent<Image>();
-        image.sprite = sprite;
-        image.raycastTarget = false;
-        return image;
-    }
+    // An art picture that takes no clicks, its sprite of one colour named after the art.
+    static void DecorPicture(Transform parent, string name, Vector2 position, Vector2 size, string art, int w, int h, Color32 colour) =>
+        Picture(parent, name, MakeSprite(art, w, h, colour), Center, position, size).raycastTarget = false;
 }

@@ -1,5 +1,5 @@
 // Stand-in for the start scene's menu art that a skin restyles: woodpanel backdrops, button sprites with frame/glow
-// overlays, title and amber/orange texts in two fonts, the settings panel with its tabs, the
+// overlays, title and amber/orange texts, the settings panel with its tabs, the
 // new-character name field and the create-world, server-options and manage-saves panels.
 using System.Collections.Generic;
 using System.Linq;
@@ -85,17 +85,14 @@ internal static partial class StartScene
         Button(settings.transform, "Ok", "Ok", new Vector2(0f, -300f), new Vector2(200f, 50f), menu.OnButtonSettings)
             .GetComponent<Image>().sprite = Art("button", 64, 32);
         settings.SetActive(false);
-
-        // The new texts: big ones in the display font, the others in the menu's font.
-        TMP_FontAsset body = menu.GetComponentsInChildren<TMP_Text>(true).Select(t => t.font).First(f => f != null);
-        TMP_FontAsset norse = new TMP_FontAsset { name = "Norse", material = new Material("Norse Atlas Material", "TextMeshPro/Distance Field", "_MainTex") };
-        foreach (TMP_Text t in menu.GetComponentsInChildren<TMP_Text>(true))
-            if (t.font == null) t.font = t.fontSize < 24f ? body : norse;
     }
 
-    static Sprite MakeSprite(string name, int width, int height)
+    // A sprite with a 9-slice border over a texture of one colour, both named after the art.
+    static Sprite MakeSprite(string name, int width, int height, Color32 fill = default)
     {
         Texture2D texture = new Texture2D(width, height, TextureFormat.RGBA32, false) { name = name };
+        texture.SetPixels32(Enumerable.Repeat(fill, width * height).ToArray());
+        texture.Apply(false);
         Sprite sprite = Sprite.Create(texture, new Rect(0f, 0f, width, height), Center, 100f, 0u, SpriteMeshType.FullRect,
             new Vector4(8f, 8f, 8f, 8f));
         sprite.name = name;

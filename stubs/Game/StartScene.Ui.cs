@@ -1,6 +1,4 @@
-// Stand-in for the start scene's UI parts: the event system, the menu's click sound (ButtonSfx and its prefab) and
-// the font the menu's texts use.
-using TMPro;
+// Stand-in for the start scene's UI parts: the event system and the menu's click sound (ButtonSfx and its prefab).
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -19,9 +17,5 @@ internal static partial class StartScene
         var push = new GameObject("sfx_button_push", typeof(SfxPlay));
         push.transform.SetParent(assets.transform, false);
         sfx.AddComponent<ButtonSfx>().m_sfxPrefab = push;
-
-        var font = new TMP_FontAsset { name = "AveriaSerifLibre-Bold" };
-        font.material = new Material("AveriaSerifLibre-Bold Atlas Material", "TextMeshPro/Distance Field", "_MainTex");
-        foreach (TMP_Text text in menu.GetComponentsInChildren<TMP_Text>(true)) text.font = font;
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the game's start scene ("start"): builds the title screen's objects the way the scene file holds
 // them, then wakes them as the engine does when a scene loads. Areas add their parts through the partial methods.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using TMPro;
 using UnityEngine;
@@ -57,9 +58,21 @@ internal static partial class StartScene
         BuildCamp(menu);
         BuildUi(menu);
         BuildDecor(menu);
+        HashSet<TMP_Text> beforeSkin = new HashSet<TMP_Text>(menu.GetComponentsInChildren<TMP_Text>(true));
         BuildSkin(menu);
+        Fonts(menu, beforeSkin);
         Host.EndLoad();
         return menu;
+    }
+
+    // The texts' fonts: the skin's big new texts (24 and up) take the Norse display font, all others the menu's font.
+    static void Fonts(FejdStartup menu, HashSet<TMP_Text> beforeSkin)
+    {
+        TMP_FontAsset body = new TMP_FontAsset { name = "AveriaSerifLibre-Bold" };
+        body.material = new Material("AveriaSerifLibre-Bold Atlas Material", "TextMeshPro/Distance Field", "_MainTex");
+        TMP_FontAsset norse = new TMP_FontAsset { name = "Norse", material = new Material("Norse Atlas Material", "TextMeshPro/Distance Field", "_MainTex") };
+        foreach (TMP_Text t in menu.GetComponentsInChildren<TMP_Text>(true))
+            if (t.font == null) t.font = t.fontSize < 24f || beforeSkin.Contains(t) ? body : norse;
     }
 
     // A full-screen panel.
