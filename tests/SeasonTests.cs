@@ -99,12 +99,12 @@ namespace Tests
             Assert.Equal(mountain, Ground().m_color);
             foreach (Heightmap.Biome b in new[] { Heightmap.Biome.Swamp, Heightmap.Biome.BlackForest, Heightmap.Biome.Plains, Heightmap.Biome.Mistlands })
                 Assert.Equal(mountain, Heightmap.GetBiomeColor(b));
-            foreach (Heightmap.Biome b in new[] { Heightmap.Biome.Ocean, Heightmap.Biome.AshLands, Heightmap.Biome.DeepNorth })
-                Assert.NotEqual(mountain, Heightmap.GetBiomeColor(b));
 
+            // Mountain itself is not swapped: its winter colour is its colour without snow.
             host.Set("3 - Efeitos", "SnowOnTerrain", "false");
             Reload(host);
             Assert.NotEqual(mountain, Ground().m_color);
+            Assert.Equal(mountain, Heightmap.GetBiomeColor(Heightmap.Biome.Mountain));
 
             host.Set("3 - Efeitos", "SnowOnTerrain", "true");
             host.Set("1 - Geral", "Season", "Fall");

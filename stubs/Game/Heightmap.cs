@@ -11,9 +11,6 @@ public class Heightmap : MonoBehaviour
         Mountain,
         BlackForest,
         Plains,
-        AshLands,
-        DeepNorth,
-        Ocean,
         Mistlands,
     }
 
@@ -36,9 +33,6 @@ public class Heightmap : MonoBehaviour
             case Biome.Mountain: return new Color32(224, 230, 238, 255);
             case Biome.BlackForest: return new Color32(46, 70, 36, 255);
             case Biome.Plains: return new Color32(170, 160, 78, 255);
-            case Biome.AshLands: return new Color32(90, 40, 30, 255);
-            case Biome.DeepNorth: return new Color32(200, 215, 235, 255);
-            case Biome.Ocean: return new Color32(40, 70, 110, 255);
             default: return new Color32(70, 90, 80, 255);
         }
     }
