@@ -50,14 +50,6 @@ namespace Tests
             host.Frames(2);
         }
 
-        static void Click(TestHost host)
-        {
-            Input.SetButton(true);
-            host.Frames(1);
-            Input.SetButton(false);
-            host.Frames(1);
-        }
-
         static int GameStarts(StringWriter log) => log.ToString().Split('\n').Count(l => l.StartsWith("[Game] OnCharacterStart"));
 
         [Fact]
@@ -95,7 +87,7 @@ namespace Tests
             Hover(host, Sitter("Eirik"));
             Assert.Equal("Movement", State(Sitter("Eirik")));
             Assert.Equal("Emote_sit", State(Sitter("Bjorn")));
-            Click(host);
+            host.Click();
             Assert.Equal("Eirik", Selected(host));
             Input.SetMouse(5f, 5f);
             host.Frames(2);

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using TMPro;
@@ -14,17 +13,6 @@ namespace Tests
     {
         const string Cfg = "BepInEx/config/ValheimMenu/ValheimMenu.cfg";
 
-        static int Sounds() => Object.AllLive.OfType<SfxPlay>().Count(s => s.gameObject.activeInHierarchy);
-
-        static void Png(TestHost host, string file, int w, int h)
-        {
-            var tex = new Texture2D(w, h, TextureFormat.RGBA32, false);
-            tex.SetPixels32(Enumerable.Repeat(new Color32(90, 100, 240, 255), w * h).ToArray());
-            string path = Path.Combine(host.ConfigDir, "ValheimMenu", file);
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllBytes(path, tex.EncodeToPNG());
-        }
-
         static GameObject Find(string name) => Host.Find(name);
 
         static RectTransform Rect(string name) => (RectTransform)Find(name).transform;
@@ -34,22 +22,11 @@ namespace Tests
         static string WelcomeText(string name) =>
             Find("Welcome").GetComponentsInChildren<TMP_Text>(true).First(t => t.name == name).text;
 
-        // A left click at a screen point, as the engine's event system sees it.
-        static void Click(TestHost host, float x, float y)
-        {
-            Input.SetMouse(x, y);
-            host.Frames(1);
-            Input.SetButton(true);
-            host.Frames(1);
-            Input.SetButton(false);
-            host.Frames(1);
-        }
+        // A blue picture in the plug-in's config folder.
+        static void Png(TestHost host, string file, int w, int h) =>
+            host.Png("BepInEx/config/ValheimMenu/" + file, w, h, (x, y) => new Color32(90, 100, 240, 255));
 
-        static void ClickDiscord(TestHost host)
-        {
-            Vector2 at = Rect("Discord").ScreenRect().center;
-            Click(host, at.x, at.y);
-        }
+        static void ClickDiscord(TestHost host) => host.Click(Rect("Discord").ScreenRect().center, settle: 1);
 
         [Fact]
         public void LogoDiscordAndWelcomeDecorateTheMainMenu()
@@ -80,7 +57,7 @@ namespace Tests
             Assert.Equal(1f, Overlay.alpha);
 
             ClickDiscord(host);
-            Assert.Equal(1, Sounds());
+            Assert.Equal(1, TestHost.Sounds());
             Assert.Equal(new[] { "https://discord.gg/vikings" }, Application.OpenedUrls);
             Assert.Empty(Host.Errors);
         }
@@ -125,7 +102,7 @@ namespace Tests
             host.Write(Cfg, "[7 - Discord]\nInviteUrl =    \n");
             host.Start(30);
             ClickDiscord(host);
-            Assert.Equal(1, Sounds());
+            Assert.Equal(1, TestHost.Sounds());
             Assert.Empty(Application.OpenedUrls);
             Assert.Empty(Host.Errors);
         }
@@ -176,7 +153,7 @@ namespace Tests
             Assert.Equal(0f, Overlay.alpha);
             Assert.False(Overlay.blocksRaycasts);
             ClickDiscord(host);
-            Assert.Equal(0, Sounds());
+            Assert.Equal(0, TestHost.Sounds());
             Assert.Empty(Application.OpenedUrls);
 
             host.Menu.OnCharacterBack();

@@ -21,7 +21,7 @@ namespace Tests
             if (language != null) host.Write("language", language);
             if (order != null) host.Write("BepInEx/config/ValheimMenu/roster_order.txt", order);
             host.Start();
-            Click(host, Center(Button("StartGame").transform));
+            host.Click(Center(Button("StartGame").transform));
             host.Frames(30);
             return host;
         }
@@ -30,15 +30,6 @@ namespace Tests
             Object.FindObjectsByType<Button>(FindObjectsSortMode.None).First(b => b.name == name);
 
         static Vector2 Center(Transform t) => ((RectTransform)t).ScreenRect().center;
-
-        static void Click(TestHost host, Vector2 at)
-        {
-            Input.SetMouse(at.x, at.y);
-            Input.SetButton(true);
-            host.Frames(1);
-            Input.SetButton(false);
-            host.Frames(1);
-        }
 
         static void Drag(TestHost host, Vector2 from, Vector2 to, bool release = true)
         {
@@ -72,8 +63,6 @@ namespace Tests
 
         static GameObject Sitter(int slot) => Host.Find("ValheimMenu_Sitter_" + slot);
 
-        static int Sounds() => Object.AllLive.OfType<SfxPlay>().Count(s => s.gameObject.activeInHierarchy);
-
         static string OrderFile(TestHost host) => Path.Combine(host.ConfigDir, "ValheimMenu", "roster_order.txt");
 
         [Fact]
@@ -94,10 +83,10 @@ namespace Tests
             Assert.False(Sitter(1).GetComponent<Animator>().GetBool("emote_sit"));
             Assert.True(Sitter(2).GetComponent<Animator>().GetBool("emote_sit"));
 
-            Click(host, bjorn);
+            host.Click(bjorn);
             Assert.Equal("Bjorn", host.Menu.m_csName.text);
             Assert.Equal(new[] { true, true }, Marks("Bjorn"));
-            Assert.Equal(1, Sounds());
+            Assert.Equal(1, TestHost.Sounds());
 
             // The 5th name dropped above the 1st goes first, is saved, and the seats follow; the drop selects nothing.
             Drag(host, Center(Row("Torvald")), Center(Row("Astrid")) + new Vector2(0f, 15f));
@@ -144,14 +133,14 @@ namespace Tests
         public void ClickSoundPlaysAtMostOncePer50Ms()
         {
             using var host = Session();
-            Click(host, Center(Row("Bjorn")));
-            Click(host, Center(Row("Ragnar")));
+            host.Click(Center(Row("Bjorn")));
+            host.Click(Center(Row("Ragnar")));
             Assert.Equal("Ragnar", host.Menu.m_csName.text);
-            Assert.Equal(1, Sounds());
+            Assert.Equal(1, TestHost.Sounds());
 
             host.Frames(2);
-            Click(host, Center(Row("Sigrid")));
-            Assert.Equal(2, Sounds());
+            host.Click(Center(Row("Sigrid")));
+            Assert.Equal(2, TestHost.Sounds());
         }
 
         [Fact]

@@ -23,22 +23,13 @@ namespace Tests
         {
             TestHost host = new TestHost();
             host.Write("materials.txt", Materials);
-            Png(host, "textures/oak_leaf.png", 32, 32, (x, y) => x < 2 ? new Color32(0, 0, 0, 0) : new Color32(50, (byte)(100 + (x * 7 + y * 13) % 60), 35, 255));
-            Png(host, "textures/grass.png", 16, 16, (x, y) => new Color32(70, (byte)(120 + y * 2), 40, 255));
-            Png(host, "textures/terrain.png", 4, 4, (x, y) => new Color32(100, 130, 60, 255));
-            Png(host, "textures/bark.png", 16, 16, (x, y) => new Color32(110, 80, 60, 255));
+            host.Png("textures/oak_leaf.png", 32, 32, (x, y) => x < 2 ? new Color32(0, 0, 0, 0) : new Color32(50, (byte)(100 + (x * 7 + y * 13) % 60), 35, 255));
+            host.Png("textures/grass.png", 16, 16, (x, y) => new Color32(70, (byte)(120 + y * 2), 40, 255));
+            host.Png("textures/terrain.png", 4, 4, (x, y) => new Color32(100, 130, 60, 255));
+            host.Png("textures/bark.png", 16, 16, (x, y) => new Color32(110, 80, 60, 255));
             foreach (string f in new[] { "rock", "moss", "Ash_d", "stone" })
-                Png(host, "textures/" + f + ".png", 8, 8, (x, y) => new Color32(90, 110, 80, 255));
+                host.Png("textures/" + f + ".png", 8, 8, (x, y) => new Color32(90, 110, 80, 255));
             return host;
-        }
-
-        static void Png(TestHost host, string path, int w, int h, Func<int, int, Color32> color)
-        {
-            Texture2D t = new Texture2D(w, h, TextureFormat.RGBA32, false);
-            t.SetPixels32(Enumerable.Range(0, w * h).Select(i => color(i % w, i / w)).ToArray());
-            host.Write(path, "");
-            File.WriteAllBytes(Path.Combine(host.GameDir, path), t.EncodeToPNG());
-            UnityEngine.Object.DestroyImmediate(t);
         }
 
         static T Scene<T>(string name) where T : UnityEngine.Object =>
@@ -162,7 +153,7 @@ namespace Tests
         public void CustomPngWinsAndTheNextStartReadsTheDiskCache()
         {
             using TestHost host = Game();
-            Png(host, "BepInEx/config/ValheimMenu/Custom/beech_bark@winter.png", 8, 8, (x, y) => new Color32(200, 20, 20, 255));
+            host.Png("BepInEx/config/ValheimMenu/Custom/beech_bark@winter.png", 8, 8, (x, y) => new Color32(200, 20, 20, 255));
             host.Write("BepInEx/config/ValheimMenu/Custom/grasscross_meadows@winter.png", "not a png");
             host.Start();
 
@@ -172,7 +163,7 @@ namespace Tests
             Assert.Empty(Cache(host, "bark*"));
             string leafCache = Assert.Single(Cache(host, "oak_leaf_Winter_*.png"));
 
-            Png(host, Path.GetRelativePath(host.GameDir, leafCache), 32, 32, (x, y) => new Color32(10, 20, 250, 255));
+            host.Png(Path.GetRelativePath(host.GameDir, leafCache), 32, 32, (x, y) => new Color32(10, 20, 250, 255));
             Reload(host);
             Assert.All(Pixels("oak_leaf"), c => Assert.Equal(250, c.b));
         }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using BepInEx;
 using BepInEx.Bootstrap;
@@ -59,6 +60,30 @@ namespace Tests
         {
             for (; n > 0; n--) Host.Step(1f / 60f);
         }
+
+        // A PNG at a path under the game dir, each pixel from color(x, y).
+        internal void Png(string relativePath, int w, int h, Func<int, int, Color32> color)
+        {
+            Texture2D t = new Texture2D(w, h, TextureFormat.RGBA32, false);
+            t.SetPixels32(Enumerable.Range(0, w * h).Select(i => color(i % w, i / w)).ToArray());
+            Write(relativePath, "");
+            File.WriteAllBytes(Path.Combine(GameDir, relativePath), t.EncodeToPNG());
+            UnityEngine.Object.DestroyImmediate(t);
+        }
+
+        // A left click as the event system sees it: the mouse goes to `at` (if given) and rests `settle` frames first.
+        internal void Click(Vector2? at = null, int settle = 0)
+        {
+            if (at is Vector2 p) Input.SetMouse(p.x, p.y);
+            Frames(settle);
+            Input.SetButton(true);
+            Frames(1);
+            Input.SetButton(false);
+            Frames(1);
+        }
+
+        // Click sounds playing now.
+        internal static int Sounds() => UnityEngine.Object.AllLive.OfType<SfxPlay>().Count(s => s.gameObject.activeInHierarchy);
 
         internal void Set(string section, string key, string value) => Assert.True(Plugin.Config.TrySetSerialized(section, key, value));
 
