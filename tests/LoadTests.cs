@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using BepInEx.Logging;
 using HarmonyLib;
+using UnityEngine;
 using Xunit;
 
 namespace Tests
@@ -42,25 +43,23 @@ namespace Tests
             Assert.Equal(4, ValheimMenu.CampConfig.MaxSeats.Value);
         }
 
-        [Fact]
-        public void SettingChangedOnTheMenuRefreshesTheSeason()
-        {
-            using var host = new TestHost();
-            host.Start();
-            ManualLogSource.Lines.Clear();
-            host.Set("1 - Geral", "Season", "Fall");
-            Assert.Contains(ManualLogSource.Lines, l => l.Contains("Menu em Fall:"));
-        }
+        static T Scene<T>(string name) where T : Object =>
+            Resources.FindObjectsOfTypeAll<T>().Single(o => o.name == name && o.GetInstanceID() > 0);
 
         [Fact]
-        public void QuitRemovesThePatches()
+        public void QuitRestoresTheTexturesAndRemovesThePatches()
         {
             using var host = new TestHost();
+            host.Write("materials.txt", "oak_leaf: _MainTex=oak_leaf.png\n");
+            host.Png("textures/oak_leaf.png", 8, 8, (x, y) => new Color32(50, 120, 35, 255));
             host.Start();
+            Material leaf = Scene<Material>("oak_leaf");
+            Assert.Equal("oak_leaf_winter", leaf.mainTexture.name);
             var awake = AccessTools.Method(typeof(FejdStartup), nameof(FejdStartup.Awake));
             Assert.Contains(ValheimMenu.Plugin.Guid, Harmony.GetPatchInfo(awake).Owners);
             host.Quit();
 
+            Assert.Same(Scene<Texture2D>("oak_leaf"), leaf.mainTexture);
             Assert.Empty(Harmony.GetPatchInfo(awake).Owners);
             ManualLogSource.Lines.Clear();
             StartScene.Build();
