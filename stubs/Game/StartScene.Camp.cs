@@ -28,7 +28,6 @@ internal static partial class StartScene
 
         // The main camera, with the profile's motion blur and depth of field on.
         GameObject camGo = new GameObject("Main Camera", typeof(Camera), typeof(DepthOfField), typeof(PostProcessingBehaviour));
-        camGo.tag = "MainCamera";
         camGo.GetComponent<Camera>().isMain = true;
         camGo.transform.SetPositionAndRotation(menu.m_cameraMarkerMain.position, menu.m_cameraMarkerMain.rotation);
         PostProcessingProfile profile = new PostProcessingProfile { name = "MenuProfile" };

@@ -12,7 +12,6 @@ namespace UnityEngine
         bool _active = true;
         internal bool Persistent;
         internal int layer;
-        internal string tag = "Untagged";
         internal string scene;
 
         public GameObject(string name, params Type[] components)
