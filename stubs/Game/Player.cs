@@ -29,7 +29,7 @@ public class SaveSystem
 {
     public static List<PlayerProfile> GetAllPlayerProfiles()
     {
-        string dir = Path.Combine(StartScene.GameDir, "characters");
+        string dir = StartScene.GamePath("characters");
         if (!Directory.Exists(dir)) return new List<PlayerProfile>();
         return Directory.GetFiles(dir, "*.fch").OrderBy(f => f, System.StringComparer.Ordinal)
             .Select(f => new PlayerProfile
