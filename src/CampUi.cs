@@ -93,6 +93,11 @@ namespace ValheimMenu
         {
             if (_root != null) UnityEngine.Object.Destroy(_root);
             _root = null;
+            // The next Build starts empty: its rows and hint are made anew.
+            _rows.Clear();
+            _signature = "";
+            _lastOrdered = null;
+            _hintSeats = -1;
         }
 
         // ------------------------------------------------------------

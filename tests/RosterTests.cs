@@ -155,5 +155,17 @@ namespace Tests
             Assert.False(File.Exists(OrderFile(host)));
             Assert.False(Host.Find("DragGhost").activeSelf);
         }
+
+        [Fact]
+        public void UiDestroyedAndShownAgainListsTheRosterAnew()
+        {
+            using var host = Session();
+            var ui = (CampUi)typeof(CampfireSelect).GetField("_ui", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(CampfireSelect.Instance);
+            ui.Destroy();
+            host.Frames(3);
+            Assert.Equal(Names, Listed());
+            Assert.StartsWith("Drag a name", RosterText("Hint"));
+            Assert.Empty(Host.Errors);
+        }
     }
 }
