@@ -126,8 +126,8 @@ internal sealed class CameraBlur
 
             object motionBlur = AccessTools.Field(_tempProfile.GetType(), "motionBlur")
                 ?.GetValue(_tempProfile);
-            PropertyInfo mb = motionBlur?.GetType().GetProperty("enabled");
-            mb?.SetValue(motionBlur, false);
+            PropertyInfo motionBlurEnabled = motionBlur?.GetType().GetProperty("enabled");
+            motionBlurEnabled?.SetValue(motionBlur, false);
 
             // Desliga o desfoque de profundidade também (reforço do DoF)
             object dof = AccessTools.Field(_tempProfile.GetType(), "depthOfField")

@@ -181,8 +181,8 @@ namespace ValheimMenu
             Stretch(_viewport);
             _viewport.offsetMax = new Vector2(-12f, 0f);
             // Imagem quase invisível — serve de área de raycast para o scroll.
-            var vpCanvas = _viewport.gameObject.AddComponent<UnityEngine.UI.Image>();
-            vpCanvas.color = new Color(0f, 0f, 0f, 0.001f);
+            var vpImg = _viewport.gameObject.AddComponent<UnityEngine.UI.Image>();
+            vpImg.color = new Color(0f, 0f, 0f, 0.001f);
             var mask = _viewport.gameObject.AddComponent<UnityEngine.UI.RectMask2D>();
             // The soft vertical mask fades rows over 18 units at the top and bottom edges of the
             // viewport.
@@ -614,17 +614,17 @@ namespace ValheimMenu
             _ghost.gameObject.SetActive(false);
 
             // salva a ordem final sem reconstruir a lista — a assinatura passa a bater com ela
-            var keys = new List<PlayerProfile>();
+            var order = new List<PlayerProfile>();
             foreach (Transform child in _content)
             {
                 var r = child.GetComponent<RosterRow>();
-                if (r != null) keys.Add(r.Profile);
+                if (r != null) order.Add(r.Profile);
             }
-            RosterOrder.Save(keys);
+            RosterOrder.Save(order);
             // The saved order is already on screen, so the signature is set to match it. The next
             // Tick then finds no difference and keeps the existing rows instead of rebuilding
             // them.
-            _signature = Signature(keys);
+            _signature = Signature(order);
             PlayClick();
         }
 

@@ -44,12 +44,12 @@ internal static class Skin_FejdStartup_ScreenOpened
             "OnButtonSettings", "ShowStartGame", "ShowCharacterSelection",
             "OnCinematics", "UpdateWorldList"
         };
-        foreach (var m in names)
+        foreach (var name in names)
         {
             System.Reflection.MethodBase mb = null;
             try
             {
-                mb = AccessTools.Method(typeof(FejdStartup), m, null, null);
+                mb = AccessTools.Method(typeof(FejdStartup), name, null, null);
             }
             catch (System.Reflection.AmbiguousMatchException)
             {

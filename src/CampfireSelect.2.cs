@@ -509,21 +509,21 @@ internal sealed class CampfireSelect : MonoBehaviour
                 if (s != null) _seated.Add(s);
             }
 
-        PlayerProfile travelled = null;
+        PlayerProfile soloProfile = null;
         // A selected profile beyond the MaxSeats cut gets a solo sitter placed in front of the
         // ring, and only outside Phase.Off.
         if (_phase != Phase.Off && selected != null && !IsSeated(campistas, seats, selected))
-            travelled = selected;
-        if (travelled != null && !_solo.ContainsKey(travelled))
+            soloProfile = selected;
+        if (soloProfile != null && !_solo.ContainsKey(soloProfile))
         {
             SeatPose(SoloSlot, seats, out var p, out var rot);
-            var s = SpawnSitter(travelled, SoloSlot, p, rot);
-            if (s != null) _solo[travelled] = s;
+            var s = SpawnSitter(soloProfile, SoloSlot, p, rot);
+            if (s != null) _solo[soloProfile] = s;
         }
         // Com o selecionado fora do anel, os sentados somem e só ele aparece.
-        foreach (var s in _seated) SetVisible(s, travelled == null);
-        foreach (var (profile, s) in _solo) SetVisible(s, profile == travelled);
-        PruneSoloCache(profiles, keep: travelled);
+        foreach (var s in _seated) SetVisible(s, soloProfile == null);
+        foreach (var (profile, s) in _solo) SetVisible(s, profile == soloProfile);
+        PruneSoloCache(profiles, keep: soloProfile);
 
         _sitters.Clear();
         foreach (var s in AllSitters())
@@ -736,8 +736,8 @@ internal sealed class CampfireSelect : MonoBehaviour
     {
         if (anim != null && anim.isHuman)
         {
-            var eyes = anim.GetBoneTransform(HumanBodyBones.Head);
-            if (eyes != null) return eyes;
+            var head = anim.GetBoneTransform(HumanBodyBones.Head);
+            if (head != null) return head;
         }
         foreach (var t in root.GetComponentsInChildren<Transform>(true))
             if (t.name.Equals("Head", StringComparison.OrdinalIgnoreCase)) return t;

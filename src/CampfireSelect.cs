@@ -144,12 +144,12 @@ internal sealed class CampfireSelect : MonoBehaviour
         if (_cam == null) _cam = Camera.main;
 
         // A cena completa só existe na seleção de personagem, com ao menos um perfil.
-        bool ambient = CampConfig.Enabled.Value && _cam != null
+        bool entering = CampConfig.Enabled.Value && _cam != null
                        && InCharacterSelect() && ProfileCount() > 0;
 
         // Fora da seleção: o menu principal pode mostrar a fogueira de fundo, com o menu
         // real visível por cima enquanto a câmera do mundo fica no fogo.
-        if (!ambient)
+        if (!entering)
         {
             bool mainShot = CampConfig.Enabled.Value
                 && CampConfig.ShowOnMainMenu.Value
@@ -309,9 +309,9 @@ internal sealed class CampfireSelect : MonoBehaviour
         {
             if (hit.gameObject == null || hit.gameObject.transform is not RectTransform rt) continue;
             rt.GetWorldCorners(_uiCorners);
-            Camera cg = hit.module != null ? hit.module.eventCamera : null;
-            Vector2 lo = RectTransformUtility.WorldToScreenPoint(cg, _uiCorners[0]); // BL
-            Vector2 hi = RectTransformUtility.WorldToScreenPoint(cg, _uiCorners[2]); // TR
+            Camera eventCam = hit.module != null ? hit.module.eventCamera : null;
+            Vector2 lo = RectTransformUtility.WorldToScreenPoint(eventCam, _uiCorners[0]); // BL
+            Vector2 hi = RectTransformUtility.WorldToScreenPoint(eventCam, _uiCorners[2]); // TR
             // Hits covering at least 80% of the screen in both directions are treated as
             // full-screen backdrops and ignored.
             float w = Mathf.Abs(hi.x - lo.x), h = Mathf.Abs(hi.y - lo.y);
@@ -421,9 +421,9 @@ internal sealed class CampfireSelect : MonoBehaviour
     // Troca o perfil selecionado do jogo e reconstrói a lista de personagens.
     internal void Select(PlayerProfile profile)
     {
-        List<PlayerProfile> ordered = Profiles();
-        if (ordered == null || ProfileIndexRef == null) return;
-        int index = ordered.IndexOf(profile);
+        List<PlayerProfile> profiles = Profiles();
+        if (profiles == null || ProfileIndexRef == null) return;
+        int index = profiles.IndexOf(profile);
         // Selecting the already-current index returns early, so the game's character list is not
         // rebuilt for nothing.
         if (index < 0 || index == ProfileIndexRef.Invoke(_menu)) return;
@@ -653,26 +653,26 @@ internal sealed class CampfireSelect : MonoBehaviour
 
         // Selecionado fora dos assentos (além do limite): com a cena ativa, aparece
         // sozinho no assento sentinela.
-        PlayerProfile fromSoloFire = null;
+        PlayerProfile soloProfile = null;
         // The solo seat appears only while a phase is active. In the ambient main-menu scene the
         // phase is Off, so a selected profile beyond MaxSeats is simply not shown.
         if (_phase != Phase.Off && selected != null && !IsSeated(ordered, seats, selected))
-            fromSoloFire = selected;
-        if (fromSoloFire != null && !_solo.ContainsKey(fromSoloFire))
+            soloProfile = selected;
+        if (soloProfile != null && !_solo.ContainsKey(soloProfile))
         {
             SeatPose(SoloSlot, seats, out Vector3 pos, out Quaternion rot);
-            Sitter solo = SpawnSitter(fromSoloFire, SoloSlot, pos, rot);
-            if (solo != null) _solo[fromSoloFire] = solo;
+            Sitter solo = SpawnSitter(soloProfile, SoloSlot, pos, rot);
+            if (solo != null) _solo[soloProfile] = solo;
         }
 
         // Com o sentinela em cena, os assentos do elenco se escondem; dos sentinelas,
         // só o do selecionado aparece.
-        foreach (Sitter s in _seated) SetVisible(s, fromSoloFire == null);
+        foreach (Sitter s in _seated) SetVisible(s, soloProfile == null);
         // At most one solo sitter is visible at a time. The others stay cached, hidden below
         // ground, until the cache limit evicts them.
-        foreach (KeyValuePair<PlayerProfile, Sitter> kv in _solo) SetVisible(kv.Value, kv.Key == fromSoloFire);
+        foreach (KeyValuePair<PlayerProfile, Sitter> kv in _solo) SetVisible(kv.Value, kv.Key == soloProfile);
 
-        PruneSoloCache(rawProfiles, fromSoloFire);
+        PruneSoloCache(rawProfiles, soloProfile);
 
         // AllSitters percorreria _seated+_solo a cada frame (LateUpdate, UI, RefreshStanding):
         // reusamos a lista com os visíveis.
@@ -829,10 +829,10 @@ internal sealed class CampfireSelect : MonoBehaviour
         foreach (Collider c in go.GetComponentsInChildren<Collider>(true)) c.enabled = false;
 
         Animator anim = go.GetComponentInChildren<Animator>();
-        foreach (Animator all in go.GetComponentsInChildren<Animator>(true))
+        foreach (Animator a in go.GetComponentsInChildren<Animator>(true))
         {
-            all.updateMode = AnimatorUpdateMode.Normal;
-            all.cullingMode = AnimatorCullingMode.AlwaysAnimate; // o modelo pode estar fora de cena
+            a.updateMode = AnimatorUpdateMode.Normal;
+            a.cullingMode = AnimatorCullingMode.AlwaysAnimate; // o modelo pode estar fora de cena
         }
 
         Player player = go.GetComponent<Player>();

@@ -195,12 +195,12 @@ internal sealed class MainMenuDecor : MonoBehaviour
                 t.gameObject.SetActive(false);
         }
 
-        var previous = FindChild(logo, "LOGO");
-        var img = previous != null ? previous.GetComponent<Image>() : null;
+        var logoT = FindChild(logo, "LOGO");
+        var img = logoT != null ? logoT.GetComponent<Image>() : null;
         if (img == null)
             return;
         // The game may have turned it off.
-        previous.gameObject.SetActive(true);          // o jogo pode ter desligado
+        logoT.gameObject.SetActive(true);             // o jogo pode ter desligado
         img.sprite = _logoSprite;
         // Keeps the sprite's own colors; overlay transparency lives in the CanvasGroup.
         img.color = Color.white;                      // a transparência do overlay mora no CanvasGroup
@@ -210,7 +210,7 @@ internal sealed class MainMenuDecor : MonoBehaviour
         // rather than stacking.
         if (_logoRect == null)
         {
-            _logoRect = (RectTransform)previous;
+            _logoRect = (RectTransform)logoT;
             _logoBasePos = _logoRect.anchoredPosition;
         }
         float width = DecorConfig.LogoWidth.Value;

@@ -147,8 +147,8 @@ namespace ValheimMenu
             bool dump = SkinConfig.DumpUi.Value;
             var sb = dump ? new StringBuilder() : null;
 
-            var mainTab = TransformOf(MenuListField?.GetValue(_menu));
-            var cineTab = TransformOf(CineListField?.GetValue(_menu));
+            var menuList = TransformOf(MenuListField?.GetValue(_menu));
+            var cineList = TransformOf(CineListField?.GetValue(_menu));
             // CineBackField cai em CinematicsBack, irmão do mesmo painel de cinemática
             var cineHost = TransformOf(CineBackField?.GetValue(_menu))?.parent;
             // Tab buttons must be known before the button loop, because StyleButton takes isTab
@@ -174,8 +174,8 @@ namespace ValheimMenu
                 }
                 // Botões das listas do menu principal e de cinemáticas ganham os cantos arredondados,
                 // mas com fundo transparente.
-                bool big = (mainTab != null && b.transform.IsChildOf(mainTab))
-                           || (cineTab != null && b.transform.IsChildOf(cineTab))
+                bool big = (menuList != null && b.transform.IsChildOf(menuList))
+                           || (cineList != null && b.transform.IsChildOf(cineList))
                            || (cineHost != null && b.transform.parent == cineHost);
                 StyleButton(b, _tabButtons.Contains(b), big);
                 if (SkinConfig.HoverEffects.Value) AddFx(b, label, big);

@@ -33,7 +33,7 @@ internal static class MenuVisibility
             // Requires a live instance, not just a non-null field: a destroyed Unity object
             // compares equal to null.
             if (CinePlaying != null && CinePlaying.IsStatic &&
-                CineInstance?.GetValue(null) is Object camInstance && camInstance != null &&
+                CineInstance?.GetValue(null) is Object instance && instance != null &&
                 (bool)CinePlaying.Invoke(null, null))
                 return true;
         }

@@ -62,7 +62,7 @@ namespace ValheimMenu
             if (ReferenceEquals(profiles, _cacheSource) && profiles.Count == _cacheCount
                 && _cacheVersion == _version)
                 return _cacheResult;
-            var outl = new List<PlayerProfile>();
+            var result = new List<PlayerProfile>();
             var byKey = new Dictionary<string, PlayerProfile>();
             // With duplicate keys the last profile wins; the others are appended by the final
             // loop.
@@ -72,15 +72,15 @@ namespace ValheimMenu
                 PlayerProfile p;
                 // Saved keys with no matching profile are skipped, and a key repeated in the file
                 // adds its profile once.
-                if (byKey.TryGetValue(k, out p) && !outl.Contains(p)) outl.Add(p);
+                if (byKey.TryGetValue(k, out p) && !result.Contains(p)) result.Add(p);
             }
             // Example: saved "b,a" with profiles [a,b,c] gives [b,a,c].
-            foreach (var p in profiles) if (!outl.Contains(p)) outl.Add(p); // novos no fim
+            foreach (var p in profiles) if (!result.Contains(p)) result.Add(p); // novos no fim
             _cacheSource = profiles;
             _cacheCount = profiles.Count;
             _cacheVersion = _version;
-            _cacheResult = outl;
-            return outl;
+            _cacheResult = result;
+            return result;
         }
 
         internal static void Invalidate()
