@@ -649,7 +649,7 @@ namespace ValheimMenu
             foreach (Transform child in _content)
             {
                 if (child == row.transform) continue;
-                if (((RectTransform)child).localPosition.y > local.y) target++;
+                if (child.localPosition.y > local.y) target++;
             }
             // Nothing to do when the row is already at that index, so there is no layout rebuild
             // and no animation.
@@ -737,7 +737,7 @@ namespace ValheimMenu
             if (_cachedFont != null) return _cachedFont;
             var counts = new Dictionary<TMP_FontAsset, int>();
             var src = FejdStartup.instance != null
-                ? (IEnumerable<TMP_Text>)FejdStartup.instance.GetComponentsInChildren<TMP_Text>(true)
+                ? FejdStartup.instance.GetComponentsInChildren<TMP_Text>(true)
                 : Resources.FindObjectsOfTypeAll<TMP_Text>();
             foreach (var t in src)
             {

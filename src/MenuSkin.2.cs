@@ -480,8 +480,7 @@ namespace ValheimMenu
             // above the bar's top.
             float topWorld = Mathf.Max(textTop + pad, barTop + 10f * nameT.rectTransform.lossyScale.y);
 
-            var parent = _plate.parent;
-            var ls = parent.lossyScale;
+            var ls = _plate.parent.lossyScale;
             // A zero or negative parent scale would break the division from world size into local
             // size below.
             if (ls.x <= 0f || ls.y <= 0f) return;

@@ -45,8 +45,7 @@ namespace ValheimMenu
             Stopwatch sw = Stopwatch.StartNew();
 
             int painted = 0, rocks = 0;
-            Material[] mats = Resources.FindObjectsOfTypeAll<Material>();
-            foreach (Material mat in mats)
+            foreach (Material mat in Resources.FindObjectsOfTypeAll<Material>())
             {
                 if (mat == null || mat.GetInstanceID() < 0) continue; // instancia: nao mexe
                 // Drops the "(Instance)" suffix so names match the configured list exactly. For
