@@ -74,16 +74,7 @@ namespace ValheimMenu
                 "Mode = RealDate: estações do hemisfério sul / use southern hemisphere seasons");
 
             Materials = Cfg.Bind("2 - Pintura", "Materials",
-                "menu_fir, Pine_tree, Pine_tree_small, Pine_tree_small_dead, PineTree_01, " +
-                "beech_leaf, beech_leaf_small, beech_bark, beech_particle, " +
-                "birch_leaf, birch_leaf_aut, birch_particle, " +
-                "oak_leaf, oak_particle, branch_particle, branch_dead_particle, swamptree1_branch, " +
-                "Shoot_Leaf_mat, shoot_leaf_particle, yggdrasil_branch_leafs, " +
-                "grasscross_forest, grasscross_heath, grasscross_heath_flower, " +
-                "grasscross_meadows, grasscross_meadows_short, grasscross_mistlands_short, " +
-                "clutter_shrub, clutter_waterlilies, mistlands_rockplants, ormbunke, ormbunke_yellow, vass, " +
-                "Bush01, Bush01_blueberry, Bush01_raspberry, Bush02_en, Vines_Mat, cloudberry, " +
-                "shrub, shrub2_leafparticle, shrub_heath",
+                SeasonPainter.DefaultMaterials,
                 "Materiais (nome exato, separados por vírgula) que recebem a pintura sazonal / Materials (exact names, comma separated) that get the seasonal paint");
             SnowCoverage = Cfg.Bind("2 - Pintura", "SnowCoverage", 0.6f,
                 new ConfigDescription("Quanto de neve nas folhas/grama (0 = nada, 1 = tudo branco) / Snow amount on leaves/grass (0 = none, 1 = all white)", new AcceptableValueRange<float>(0f, 1f)));
